@@ -21,4 +21,24 @@ namespace Cyrivan.Douyu
             cmd = "onAction";
         }
     }
+
+    /// <summary>
+    /// These values go out as plain integers, so they must match the tool's own codes.
+    /// </summary>
+    enum ActionType
+    {
+        ACTION_SHOW_WINDOW = 1000,
+        ACTION_HIDE_WINDOW = 1001,
+        ACTION_EXIT_APP = 1002,
+        ACTION_LOGOUT = 1003,
+    }
+
+    public enum NotifyType
+    {
+        NOTIFY_LOGIN_SUCCESS = 10000,
+        NOTIFY_LOGOUT_SUCCESS,
+        NOTIFY_DANMU_CONNECT_SUCCESS,
+        NOTIFY_DANMU_CONNECT_ERROR,
+        NOTIFY_DANMU_DISCONNECT,
+    };
 }
