@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.IO;
 using System.Threading;
 using Cyrivan.Douyu;
 using Newtonsoft.Json.Linq;
@@ -50,6 +51,24 @@ namespace Cyrivan.Douyu.Tests
             object next;
             Assert.True(events.TryTake(out next, 5000), "no event");
             return next;
+        }
+
+        [Fact]
+        public void StartLaunchesToolThatConnectsBack()
+        {
+            string room = Path.GetTempFileName();
+            File.WriteAllText(room, "{\"cmd\":\"onNotify\",\"type\":10002}\n");
+            Environment.SetEnvironmentVariable("DY_ROOM", room);
+            try
+            {
+                sdk.Start();
+                Assert.Equal("connected", NextEvent());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("DY_ROOM", null);
+                File.Delete(room);
+            }
         }
 
         [Fact]
