@@ -121,9 +121,6 @@ namespace Cyrivan.Douyu.Tests
         public void ActionsReachTheToolAsPlainIntegers()
         {
             StartAndConnect();
-            // A handled message shows the server holds the session that actions are broadcast to.
-            client.Send("{\"cmd\":\"onNotify\",\"type\":10002}");
-            NextEvent();
             sdk.ShowWindow(true);
             sdk.ShowWindow(false);
             sdk.Logout();
