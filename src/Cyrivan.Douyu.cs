@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using Cyrivan.Douyu;
 using UnityEngine;
 using WebSocketSharp;
 using WebSocketSharp.Server;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Threading;
-using Cyrivan.Douyu;
 using Newtonsoft.Json.Linq;
 using WebSocketSharp;
 using Xunit;
