@@ -114,11 +114,14 @@ namespace Cyrivan.Douyu
                 {
                     // If Kill throws, the error is logged and the server below is still stopped.
                     process.Kill();
-                    process.Close();
                 }
                 catch (System.Exception exp)
                 {
                     Debug.LogException(exp);
+                }
+                finally
+                {
+                    process.Close();
                 }
             }
             server.Stop();
@@ -147,7 +150,7 @@ namespace Cyrivan.Douyu
         {
             try
             {
-                server = new WebSocketServer(ServicePort, false);
+                server = new WebSocketServer(System.Net.IPAddress.Loopback, ServicePort, false);
                 server.AddWebSocketService<MessageHandle>(ServicePath, messageHandle => messageHandle.SetHandler(this));
                 server.Start();
 

@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using WebSocketSharp;
@@ -67,6 +71,22 @@ namespace Cyrivan.Douyu.Tests
             {
                 Environment.SetEnvironmentVariable("DY_ROOM", null);
                 File.Delete(room);
+            }
+        }
+
+        [Fact]
+        public void StartListensOnlyOnThisMachine()
+        {
+            var outside = NetworkInterface.GetAllNetworkInterfaces().SelectMany(i => i.GetIPProperties().UnicastAddresses)
+                .Select(a => a.Address).FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(a));
+            sdk.Start();
+            if (outside != null)
+            {
+                using (var other = new WebSocket("ws://" + outside + ":8890/dychannel"))
+                {
+                    other.Connect();
+                    Assert.NotEqual(WebSocketState.Open, other.ReadyState);
+                }
             }
         }
 
