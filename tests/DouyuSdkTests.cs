@@ -82,7 +82,7 @@ namespace Cyrivan.Douyu.Tests
             sdk.Start();
             if (outside != null)
             {
-                using (var other = new WebSocket("ws://" + outside + ":8890/dychannel"))
+                using (var other = new WebSocket(Url.Replace("127.0.0.1", outside.ToString())))
                 {
                     other.Connect();
                     Assert.NotEqual(WebSocketState.Open, other.ReadyState);
